@@ -68,6 +68,7 @@ public class AddButtonCanvasController : MonoBehaviour {
         GameCtrl = GameCtrlObject.GetComponent<GameController>();        
 
         drpCategory.value = 0;
+        drpCategory_SelectedItemChanged();
 
         nameErrorOutline = ButtonNameField.GetComponent<Outline>();
         categoryErrorOutline = DrpCategory.GetComponent<Outline>();

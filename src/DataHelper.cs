@@ -9,7 +9,7 @@ using UnityEngine.Apple.ReplayKit;
 public static class DataHelper {
 
     private static string UriFileScheme = System.Uri.UriSchemeFile + "://";
-    private static string linkAndroid = "http://play.google.com/store/apps/details?id=com.example.app";
+    public static string linkAndroid = "http://play.google.com/store/apps/details?id=com.example.app";
     private static string link_iOS = "https://itunes.apple.com/app/com.example.app";
 
     public static bool checkPackageAppIsPresent(string package)

@@ -29,7 +29,7 @@ public class GameController : MonoBehaviour
     public GameObject AdBtnPanel;
 
     private RateManager RateMgr;
-    private SettingsDialogController SettingsCtrl;
+    private LegalDialogController SettingsCtrl;
     private GDPRDialogController GDPRCtrl;
     private AddButtonCanvasController AddBtnCtrl;
 
@@ -231,7 +231,7 @@ public class GameController : MonoBehaviour
     public void ShowSettingsPanel()
       {
         SettingsPanel.SetActive(true);
-        SettingsCtrl = SettingsPanel.GetComponent<SettingsDialogController>();
+        SettingsCtrl = SettingsPanel.GetComponent<LegalDialogController>();
         SettingsCtrl.ShowPanel();
       }
     public void ShowEEAConsentPanel()
