@@ -186,35 +186,23 @@ static class Program
         gameCtrl.MusicPrefab = SoundPrefab("Music", prefabs);
         gameCtrl.SfxPrefab = SoundPrefab("Sfx", prefabs);
 
-        gameCtrl.SettingsPanel = Obj("SettingsPanel", canvas);
-        settings = gameCtrl.SettingsPanel.AddComponent<LegalDialogController>();
-        settings.bgObject = Animated("Background", gameCtrl.SettingsPanel);
-        settings.panelObject = Animated("Window", gameCtrl.SettingsPanel);
-        settings.GameCtrlObject = ctrlObj;
+        settings = Dialog<LegalDialogController>("SettingsPanel", canvas, ctrlObj);
+        gameCtrl.SettingsPanel = settings.gameObject;
         settings.TitleObject = Obj("Title", settings.panelObject, "Settings");
         settings.TextContainerObject = Obj("TextContainer", settings.panelObject);
         settings.LegalTextObject = Obj("LegalText", settings.TextContainerObject, string.Empty);
 
-        gameCtrl.RatePanel = Obj("RatePanel", canvas);
-        rate = gameCtrl.RatePanel.AddComponent<RateManager>();
-        rate.bgObject = Animated("Background", gameCtrl.RatePanel);
-        rate.panelObject = Animated("Window", gameCtrl.RatePanel);
-        rate.GameCtrlObject = ctrlObj;
+        rate = Dialog<RateManager>("RatePanel", canvas, ctrlObj);
+        gameCtrl.RatePanel = rate.gameObject;
         Obj("Message", rate.panelObject, "Enjoying the sounds? Rate us!");
 
-        gameCtrl.GDPRPanel = Obj("GDPRPanel", canvas);
-        gdpr = gameCtrl.GDPRPanel.AddComponent<GDPRDialogController>();
-        gdpr.bgObject = Animated("Background", gameCtrl.GDPRPanel);
-        gdpr.panelObject = Animated("Window", gameCtrl.GDPRPanel);
-        gdpr.GameCtrlObject = ctrlObj;
+        gdpr = Dialog<GDPRDialogController>("GDPRPanel", canvas, ctrlObj);
+        gameCtrl.GDPRPanel = gdpr.gameObject;
         Obj("Message", gdpr.panelObject, "May we show you personalised ads?");
 
-        gameCtrl.AdBtnPanel = Obj("AdBtnPanel", canvas);
+        addPanel = Dialog<AddButtonCanvasController>("AdBtnPanel", canvas, ctrlObj);
+        gameCtrl.AdBtnPanel = addPanel.gameObject;
         gameCtrl.AdBtnPanel.SetActive(false);
-        addPanel = gameCtrl.AdBtnPanel.AddComponent<AddButtonCanvasController>();
-        addPanel.bgObject = Animated("Background", gameCtrl.AdBtnPanel);
-        addPanel.panelObject = Animated("Window", gameCtrl.AdBtnPanel);
-        addPanel.GameCtrlObject = ctrlObj;
         GameObject window = addPanel.panelObject;
         addPanel.DrpCategory = Obj("CategoryDropdown", window);
         addPanel.DrpCategory.AddComponent<Dropdown>().onValueChanged.AddListener(addPanel.drpCategory_SelectedItemChanged);
@@ -243,11 +231,17 @@ static class Program
         addPanel.ErrorSprite = new Sprite { name = "error" };
     }
 
-    static GameObject Animated(string name, GameObject parent)
+    /// <summary>A panel on the canvas with its controller, an animated background and window,
+    /// and the GameController that it reports to.</summary>
+    static T Dialog<T>(string name, GameObject canvas, GameObject ctrlObj) where T : MonoBehaviour, new()
     {
-        GameObject go = Obj(name, parent);
-        go.AddComponent<Animator>();
-        return go;
+        GameObject panel = Obj(name, canvas);
+        T ctrl = panel.AddComponent<T>();
+        dynamic fields = ctrl;
+        fields.bgObject = Obj("Background", panel).AddComponent<Animator>().gameObject;
+        fields.panelObject = Obj("Window", panel).AddComponent<Animator>().gameObject;
+        fields.GameCtrlObject = ctrlObj;
+        return ctrl;
     }
 
     /// <summary>One sound button: its image by category, name, play toggle (starting on), like
