@@ -194,6 +194,7 @@ public class AddButtonCanvasController : MonoBehaviour {
             string folderPath = "blixx/";
             StreamReader reader = new StreamReader(Path.Combine(Path.Combine(Application.persistentDataPath, folderPath), fileName));
             string jsonString = reader.ReadToEnd();
+            reader.Dispose();
 
             ButtonCollection blixxCollection = ButtonCollection.CreateFromJSON(jsonString);
 
@@ -246,8 +247,15 @@ public class AddButtonCanvasController : MonoBehaviour {
 
     IEnumerator uploadBlixx(BlixxButton blixx) {
 
-        FirebaseUtils.UploadFile(newAudioPath, blixx.file);
-        yield return new WaitForSecondsRealtime(3);  
+        System.Threading.Tasks.Task<bool> upload = FirebaseUtils.UploadFile(newAudioPath, blixx.file);
+        yield return new WaitUntil(() => upload.IsCompleted);
+
+        if (!upload.Result) {
+            showFailure();
+            yield return new WaitForSecondsRealtime(1);
+            ClosePanel();
+            yield break;
+        }
 
         Debug.Log("GOING INTO Upload JSON Method");
         StartCoroutine(GameCtrl.UpdateFirebaseJson("ADD", blixx));
@@ -304,12 +312,12 @@ public class AddButtonCanvasController : MonoBehaviour {
         UploadButton.SetActive (false);
 
         ProcessText.SetActive (true);
-        processText.text = "success!";
+        processText.text = "failure!";
         
         LoadingSpinner.SetActive (false);
         ResultImageObject.SetActive (true);
         resultImage = ResultImageObject.GetComponent<Image>();
-        resultImage.sprite = SuccessSprite;
+        resultImage.sprite = ErrorSprite;
     }
 
     public void RestoreDefaults() {

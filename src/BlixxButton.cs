@@ -78,7 +78,7 @@ public class BlixxButton {
     }
 
     public static List<BlixxButton> CreateFromJSON(string jsonString) {
-        return JsonUtility.FromJson<List<BlixxButton>>(jsonString);
+        return JsonUtility.FromJson<ButtonCollection>("{\"sfx_items\":" + jsonString + "}").sfx_items;
     }
 
    

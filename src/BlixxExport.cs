@@ -52,7 +52,7 @@ public class BlixxExport {
     }   
 
     public static List<BlixxExport> CreateFromJSON(string jsonString) {
-        return JsonUtility.FromJson<List<BlixxExport>>(jsonString);
+        return JsonUtility.FromJson<ExportButtonCollection>("{\"sfx_items\":" + jsonString + "}").sfx_items;
     }
 
    

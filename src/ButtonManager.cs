@@ -110,7 +110,7 @@ public class ButtonManager : MonoBehaviour {
                         StartCoroutine(PlayAudioClip());
                     }
 
-                });
+                }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
                
             }
 
@@ -221,9 +221,9 @@ public class ButtonManager : MonoBehaviour {
         string path = Path.Combine(Path.Combine(Application.persistentDataPath, "blixx"), _btn.file);
         
         FirebaseUtils utils = new FirebaseUtils();
-        utils.GetFile(_btn.file, "/", Application.persistentDataPath);
+        System.Threading.Tasks.Task download = utils.GetFile(_btn.file, "/", Application.persistentDataPath);
 
-        yield return new WaitForSecondsRealtime(3); 
+        yield return new WaitUntil(() => download.IsCompleted);
 
         DataHelper.ShareAudio(path);
     }

@@ -103,7 +103,7 @@ public class FirebaseUtils : MonoBehaviour
      * @path String the original firebase path 
      * @localPath String the local path on the user's storage.
      */
-    public void GetFile(string name, string path, string localPath)
+    public Task GetFile(string name, string path, string localPath)
       {
         string extra = "blixx";
 
@@ -155,9 +155,10 @@ public class FirebaseUtils : MonoBehaviour
         UnityEngine.Debug.Log("path: " + path);
         UnityEngine.Debug.Log("local path: " + strFull);
 
-        // GetFileAsync finishes asynchronously and this method returns at once. Callers read the
-        // file after a fixed delay. The path argument is only logged.
-        file_ref.GetFileAsync(strFull).ContinueWith(task =>
+        // GetFileAsync finishes asynchronously and this method returns at once, with a task that
+        // ends with the download. Callers wait on it before they read the file. The path argument
+        // is only logged.
+        return file_ref.GetFileAsync(strFull).ContinueWith(task =>
         {
           if (!task.IsFaulted && !task.IsCanceled)
             {
@@ -193,9 +194,7 @@ public class FirebaseUtils : MonoBehaviour
           }
 
         StorageReference file_ref = storage_ref.Child(allPath);
-        // Encoding.ASCII turns every non-ASCII character into '?', so names with accents or emoji
-        // are stored changed.
-        file_ref.PutStreamAsync(new System.IO.MemoryStream(Encoding.ASCII.GetBytes(contents)),
+        file_ref.PutStreamAsync(new System.IO.MemoryStream(Encoding.UTF8.GetBytes(contents)),
               null,
               null,
               new System.Threading.CancellationTokenSource().Token).ContinueWith((task) =>
@@ -215,19 +214,20 @@ public class FirebaseUtils : MonoBehaviour
 
       }
 
-    public static void UploadFile(string fullpath, string name)
+    public static Task<bool> UploadFile(string fullpath, string name)
       {
         StorageReference file_ref = storage_ref.Child(name);
 
         // The file stream stays open until the upload task ends and is disposed in both branches
-        // of the continuation.
+        // of the continuation, whose result tells whether the upload succeeded.
         Stream stream = new FileStream(fullpath, FileMode.Open);
-        file_ref.PutStreamAsync(stream).ContinueWith((task) =>
+        return file_ref.PutStreamAsync(stream).ContinueWith((task) =>
             {
               if (task.IsFaulted || task.IsCanceled)
                 {
                   Debug.Log(((object)task.Exception).ToString());
                   stream.Dispose();
+                  return false;
                 }
               else
                 {
@@ -236,6 +236,7 @@ public class FirebaseUtils : MonoBehaviour
                   Debug.Log("Finished uploading...");
                   Debug.Log("download url = " + download_url);
                   stream.Dispose();
+                  return true;
                 }
             });
 

@@ -56,13 +56,12 @@ public class GameController : MonoBehaviour
      */
     IEnumerator InitializeFirebase()
       {
-        // Init and GetFile both return before their async work ends. The fixed 3-second waits
-        // assume sign-in and the download finish in time; if they don't, ReloadButtonList reads
-        // whatever file is on disk.
+        // Init returns before sign-in ends; the fixed 3-second wait assumes it finishes in time.
+        // The download is waited for, and ReloadButtonList then reads whatever file is on disk.
         new FirebaseUtils().Init();
         yield return new WaitForSecondsRealtime(3); // to wait while we init Firebase
-        new FirebaseUtils().GetFile(jsonfilename, jsonfilepath, Application.persistentDataPath);
-        yield return new WaitForSecondsRealtime(3); // to wait while we download the json file
+        System.Threading.Tasks.Task download = new FirebaseUtils().GetFile(jsonfilename, jsonfilepath, Application.persistentDataPath);
+        yield return new WaitUntil(() => download.IsCompleted); // to wait while we download the json file
         ReloadButtonList();
       }
 
@@ -116,15 +115,17 @@ public class GameController : MonoBehaviour
         jsonfilename = "sfx.json";
         jsonfilepath = "blixx/";
 
-        // Start shows the cached copy from the last session before any download. The file must
-        // already exist, or StreamReader throws FileNotFoundException.
+        // Start shows the cached copy from the last session, if there is one, before any download.
         string json = default(string);
-        using (StreamReader readJson = new StreamReader(System.IO.Path.Combine(System.IO.Path.Combine(Application.persistentDataPath, this.jsonfilepath), this.jsonfilename)))
-        {
-          json = readJson.ReadToEnd();
-          Debug.Log(json);
-        }
-        GenerateButtons(json);
+        if (File.Exists(System.IO.Path.Combine(System.IO.Path.Combine(Application.persistentDataPath, this.jsonfilepath), this.jsonfilename)))
+          {
+            using (StreamReader readJson = new StreamReader(System.IO.Path.Combine(System.IO.Path.Combine(Application.persistentDataPath, this.jsonfilepath), this.jsonfilename)))
+            {
+              json = readJson.ReadToEnd();
+              Debug.Log(json);
+            }
+            GenerateButtons(json);
+          }
 
         this.btnClickCount = 0;
         // InitializeFirebase later replaces this list with the freshly downloaded file.
@@ -283,8 +284,8 @@ public class GameController : MonoBehaviour
     public IEnumerator UpdateFirebaseJson(string updateType, BlixxButton obj)
       {
         Debug.Log("INTO UPDATE JSON METHOD");
-        new FirebaseUtils().GetFile(jsonfilename, jsonfilepath, Application.persistentDataPath);
-        yield return new WaitForSecondsRealtime(3);
+        System.Threading.Tasks.Task download = new FirebaseUtils().GetFile(jsonfilename, jsonfilepath, Application.persistentDataPath);
+        yield return new WaitUntil(() => download.IsCompleted);
         string json;
         using (StreamReader readJson = new StreamReader(System.IO.Path.Combine(System.IO.Path.Combine(Application.persistentDataPath, this.jsonfilepath), this.jsonfilename)))
           {
@@ -313,10 +314,10 @@ public class GameController : MonoBehaviour
           }
         else if (updateType == "LIKE_ADD")
           {
-            // Every item with a matching id is changed, whatever its category.
+            // Ids are unique only within a category, so an item must match both.
             foreach (BlixxExport item in bCol.sfx_items)
               {
-                if (item.id == obj.id)
+                if (item.id == obj.id && item.category == obj.Category)
                   {
                     item.LikeCount++;
                   }
@@ -326,7 +327,7 @@ public class GameController : MonoBehaviour
           {
             foreach (BlixxExport item in bCol.sfx_items)
               {
-                if (item.id == obj.id)
+                if (item.id == obj.id && item.category == obj.Category)
                   {
                     item.LikeCount--;
                   }
@@ -373,8 +374,8 @@ public class GameController : MonoBehaviour
 
     public IEnumerator ReDownloadJson()
       {
-        new FirebaseUtils().GetFile(jsonfilename, jsonfilepath, Application.persistentDataPath);
-        yield return new WaitForSecondsRealtime(3);
+        System.Threading.Tasks.Task download = new FirebaseUtils().GetFile(jsonfilename, jsonfilepath, Application.persistentDataPath);
+        yield return new WaitUntil(() => download.IsCompleted);
 
         this.ReloadButtonList();
       }

@@ -107,10 +107,8 @@ public class LegalDialogController : MonoBehaviour {
     IEnumerator GetFile(string fileName)
       {
         // The "/" path is only logged by GetFile, and the file lands in persistentDataPath/blixx/.
-        // The download is not awaited; the fixed 1.5-second wait is shorter than the 3 seconds
-        // used for sfx.json.
-        new FirebaseUtils().GetFile(fileName, "/", Application.persistentDataPath);
-        yield return new WaitForSecondsRealtime(1.5f);
+        System.Threading.Tasks.Task download = new FirebaseUtils().GetFile(fileName, "/", Application.persistentDataPath);
+        yield return new WaitUntil(() => download.IsCompleted);
         ContinueLoading(fileName);
       }
     protected void ContinueLoading(string filename)

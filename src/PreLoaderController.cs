@@ -32,9 +32,9 @@ public class PreLoaderController : MonoBehaviour
 
         // The waits use real time, so Time.timeScale does not stretch them.
         yield return new WaitForSecondsRealtime(3);
-        new FirebaseUtils().GetFile(jsonfilename, jsonfilepath, Application.persistentDataPath);
+        System.Threading.Tasks.Task download = new FirebaseUtils().GetFile(jsonfilename, jsonfilepath, Application.persistentDataPath);
 
-        yield return new WaitForSecondsRealtime(3);
+        yield return new WaitUntil(() => download.IsCompleted);
 
 
         Continue();
@@ -77,8 +77,9 @@ public class PreLoaderController : MonoBehaviour
             geo.countryCode == "HU" || geo.countryCode == "IE" || geo.countryCode == "IT" ||
             geo.countryCode == "LV" || geo.countryCode == "LT" || geo.countryCode == "LU" ||
             geo.countryCode == "MT" || geo.countryCode == "NL" || geo.countryCode == "PL" ||
-            geo.countryCode == "PT" || geo.countryCode == "SK" || geo.countryCode == "SI" ||
-            geo.countryCode == "ES" || geo.countryCode == "SE" || geo.countryCode == "GB" || geo.countryCode == "UK")
+            geo.countryCode == "PT" || geo.countryCode == "SK" || geo.countryCode == "SI" || geo.countryCode == "RO" ||
+            geo.countryCode == "ES" || geo.countryCode == "SE" || geo.countryCode == "GB" || geo.countryCode == "UK" ||
+            geo.countryCode == "NO" || geo.countryCode == "IS" || geo.countryCode == "LI")
         {
             Debug.Log("From EEA");
 
@@ -212,7 +213,7 @@ public class PreLoaderController : MonoBehaviour
                     Debug.LogError(
                         "Could not resolve all Firebase dependencies: " + dependencyStatus);
                 }
-            });
+            }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
         }
 
 

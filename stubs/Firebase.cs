@@ -1,6 +1,7 @@
 // Stand-ins for the Firebase Unity SDK. Firebase App and Auth are plain: dependencies are
 // available and an anonymous sign-in gives a user with a new id. Firebase Storage is a small
-// working replacement backed by one folder, the bucket, named by the FIREBASE_STORAGE_DIR setting.
+// working replacement backed by one folder, the bucket, named by the FIREBASE_STORAGE_DIR setting;
+// FIREBASE_STORAGE_LATENCY (seconds) makes each download that slow, as on a slow network.
 using System;
 using System.IO;
 using System.Threading;
@@ -97,7 +98,12 @@ namespace Firebase.Storage
 
         public Task GetFileAsync(string destinationFilePath)
         {
-            return Task.Run(() => File.Copy(Existing(), destinationFilePath, true));
+            double latency = double.Parse(Environment.GetEnvironmentVariable("FIREBASE_STORAGE_LATENCY") ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+            return Task.Run(async () =>
+            {
+                await Task.Delay(TimeSpan.FromSeconds(latency));
+                File.Copy(Existing(), destinationFilePath, true);
+            });
         }
 
         public Task<Uri> GetDownloadUrlAsync() { return Task.Run(() => new Uri(Existing())); }

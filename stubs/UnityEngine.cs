@@ -9,8 +9,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization.Metadata;
+using System.Threading;
 using UnityEngine.Events;
 
 namespace UnityEngine
@@ -137,15 +139,13 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        /// <summary>Runs the routine to its first yield at once; from another thread it starts
-        /// on the next frame.</summary>
+        /// <summary>Runs the routine to its first yield at once; as in the engine, only the main
+        /// thread may start one.</summary>
         public void StartCoroutine(IEnumerator routine)
         {
-            var r = new Engine.Routine { owner = this, steps = routine };
-            if (Environment.CurrentManagedThreadId == Engine.mainThread)
-                Engine.Step(r);
-            else
-                Engine.pending.Enqueue(r);
+            if (Environment.CurrentManagedThreadId != Engine.mainThread)
+                throw new InvalidOperationException("StartCoroutine can only be called from the main thread.");
+            Engine.Step(new Engine.Routine { owner = this, steps = routine });
         }
     }
 
@@ -275,14 +275,15 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Public fields only, as the engine's serializer; System.Text.Json does the work.</summary>
+    /// <summary>Public fields only, and text other than ASCII written as it is, as the engine's
+    /// serializer; System.Text.Json does the work.</summary>
     public static class JsonUtility
     {
         private static readonly JsonSerializerOptions plain = Options(false), pretty = Options(true);
 
         private static JsonSerializerOptions Options(bool indented)
         {
-            return new JsonSerializerOptions { IncludeFields = true, WriteIndented = indented, TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { FieldsOnly } } };
+            return new JsonSerializerOptions { IncludeFields = true, WriteIndented = indented, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping, TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { FieldsOnly } } };
         }
 
         private static void FieldsOnly(JsonTypeInfo info)
@@ -314,6 +315,13 @@ namespace UnityEngine
         public override bool keepWaiting { get { return DateTime.Now < until; } }
     }
 
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        private readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting { get { return !predicate(); } }
+    }
+
     /// <summary>The host's side: scenes registered by name, and the frame loop.</summary>
     public static class Engine
     {
@@ -321,7 +329,14 @@ namespace UnityEngine
 
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<GameObject> doomed = new List<GameObject>();
-        internal static readonly ConcurrentQueue<Routine> pending = new ConcurrentQueue<Routine>();
+        /// <summary>The main thread's context, as in the engine: what is posted to it runs in the next frame.</summary>
+        private sealed class MainThreadContext : SynchronizationContext
+        {
+            internal readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
+            public override void Post(SendOrPostCallback d, object state) { posted.Enqueue(() => d(state)); }
+        }
+
+        private static readonly MainThreadContext context = new MainThreadContext();
         internal static int mainThread = Environment.CurrentManagedThreadId;
         private static readonly List<Routine> routines = new List<Routine>();
         private static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
@@ -350,6 +365,7 @@ namespace UnityEngine
         public static void Frame()
         {
             mainThread = Environment.CurrentManagedThreadId;
+            SynchronizationContext.SetSynchronizationContext(context);
             if (nextScene != null)
             {
                 string name = nextScene;
@@ -369,8 +385,8 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour b in live.Where(b => b.gameObject.activeInHierarchy))
                 Call(b, "Update");
-            while (pending.TryDequeue(out Routine r))
-                Step(r);
+            while (context.posted.TryDequeue(out Action posted))
+                posted();
             foreach (Routine r in routines.ToList())
             {
                 if (!r.owner.gameObject.activeInHierarchy)

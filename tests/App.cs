@@ -73,8 +73,8 @@ sealed class App
     }
 
     /// <summary>Runs the lines, then quit. geolocation is the lookup's answer, or null for a
-    /// failed lookup (HTTP 503).</summary>
-    public App Run(string lines, string geolocation = null, bool offline = false)
+    /// failed lookup (HTTP 503); latency is how many seconds each storage download takes.</summary>
+    public App Run(string lines, string geolocation = null, bool offline = false, double latency = 0)
     {
         var proxy = new TcpListener(IPAddress.Loopback, 0);
         proxy.Start();
@@ -85,6 +85,7 @@ sealed class App
         };
         start.Environment["UNITY_PERSISTENT_DATA_PATH"] = Persist;
         start.Environment["FIREBASE_STORAGE_DIR"] = Bucket;
+        start.Environment["FIREBASE_STORAGE_LATENCY"] = latency.ToString(System.Globalization.CultureInfo.InvariantCulture);
         start.Environment["UNITY_INTERNET_REACHABILITY"] = offline ? "NotReachable" : "ReachableViaLocalAreaNetwork";
         start.Environment["http_proxy"] = "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port;
         start.Environment.Remove("no_proxy");

@@ -28,6 +28,15 @@ public class JobTests
     }
 
     [Fact]
+    public void FirstStartWhoseDownloadFailsStillOpensTheMainSceneThatTriesAgain()
+    {
+        var app = new App(cached: false);
+        File.Delete(Path.Combine(app.Bucket, "sfx.json"));
+        app.Run("wait 7");
+        Assert.Equal(2, Regex.Matches(app.Log, "name: sfx.json").Count);
+    }
+
+    [Fact]
     public void StartWithCacheOpensTheMainSceneAtOnce()
     {
         Assert.Contains("Name: \"BRUH\"", new App().Run("wait 0.5\nshow").Screens[0]);
@@ -44,6 +53,7 @@ public class JobTests
     // Job 2: consent decision from the geolocation lookup
     [Theory]
     [InlineData("{\"status\":\"success\",\"countryCode\":\"DE\"}", 1, 1, 0)]
+    [InlineData("{\"status\":\"success\",\"countryCode\":\"NO\"}", 1, 1, 0)]
     [InlineData("{\"status\":\"success\",\"countryCode\":\"US\"}", 0, -1, 1)]
     [InlineData(null, -1, -1, 0)]
     public void LookupDecidesWhetherConsentIsRequired(string geolocation, int required, int fromEEA, int collected)
@@ -142,8 +152,10 @@ public class JobTests
     [Fact]
     public void LikeAndUnlikeMoveTheCountAndUploadTheCatalogue()
     {
-        var app = new App().Run("wait 6.5\nlike 5\nwait 3.5\nshow\nlike 5\nwait 3.5\nshow");
-        Assert.Equal(new[] { "[on]", "\"8\"" }, new[] { Values(app.Screens[0], "Like")[4], Values(app.Screens[0], "LikeCount")[4] });
+        var app = new App();
+        App.Catalogue(app.Bucket, App.Sounds.Append(App.Entry(2024010120400001, "TWIN", "dog.mp3", 2, 0)));
+        app.Run("wait 6.5\nlike 5\nwait 3.5\nshow\nlike 5\nwait 3.5\nshow");
+        Assert.Equal(new[] { "[on]", "\"8\"", "\"0\"" }, new[] { Values(app.Screens[0], "Like")[4], Values(app.Screens[0], "LikeCount")[4], Values(app.Screens[0], "LikeCount")[5] });
         Assert.Equal(new[] { "[off]", "\"7\"" }, new[] { Values(app.Screens[1], "Like")[4], Values(app.Screens[1], "LikeCount")[4] });
         Assert.Contains("\"likeCount\": 7", File.ReadAllText(Path.Combine(app.Bucket, "sfx.json")).Split("DRUMS")[1]);
         Assert.Equal(0, app.Prefs["liked_2024010120400001"]);
@@ -154,11 +166,12 @@ public class JobTests
     [Fact]
     public void ShareDownloadsTheFileAndStartsTheShareIntent()
     {
-        var app = new App().Run("wait 0.5\nshare 2\nwait 3.5");
+        var app = new App().Run("wait 0.5\nshare 2\nwait 5", latency: 4);
         string local = Path.Combine(app.Persist, "blixx", "siren.mp3");
         Assert.Equal("ID3 siren", File.ReadAllText(local));
         Assert.Contains("[Android] new java.io.File(" + local + ")", app.Log);
         Assert.Contains("[Android] currentActivity.startActivity(android.content.Intent)", app.Log);
+        Assert.True(app.Log.IndexOf("File downloaded.") < app.Log.IndexOf("[Android] new java.io.File("));
     }
 
     // Job 9: add a sound
@@ -167,21 +180,33 @@ public class JobTests
     {
         var app = new App(prefs: ConsentGiven);
         File.WriteAllText(Path.Combine(app.Dir, "bang.mp3"), "ID3 bang");
-        app.Run("wait 0.5\nadd\nwait 0.2\nupload\nshow\npick /document/raw:" + app.Dir + "/bang.mp3\nwait 0.2\nname Bang\nshow\nupload\nwait 0.2\nshow\nwait 8\nshow\nadd\nwait 0.2\nshow");
+        app.Run("wait 0.5\nadd\nwait 0.2\nupload\nshow\npick /document/raw:" + app.Dir + "/bang.mp3\nwait 0.2\nname Bäng\nshow\nupload\nwait 0.2\nshow\nwait 8\nshow\nadd\nwait 0.2\nshow");
         Assert.Contains("ButtonNameField: (outline lit)", app.Screens[0]);
         Assert.Contains("AudioNameField: (outline lit)", app.Screens[0]);
         Assert.Contains("AudioNameText: \"bang.mp3\"", app.Screens[1]);
-        Assert.Contains("SampleName: \"Bang\"", app.Screens[1]);
+        Assert.Contains("SampleName: \"Bäng\"", app.Screens[1]);
         Assert.Contains("SampleButton: <alert>", app.Screens[1]);
         Assert.Contains("ProcessText: \"loading...\"", app.Screens[2]);
-        Assert.Contains("\"BANG\"", Values(app.Screens[3], "Name"));
+        Assert.Contains("\"BÄNG\"", Values(app.Screens[3], "Name"));
         Assert.DoesNotContain("UploadButton", app.Screens[3]);
         Assert.Contains("AudioNameText: \"Choose file\"", app.Screens[4]);
         Assert.Contains("ButtonNameText: \"\"", app.Screens[4]);
         Assert.DoesNotContain("ProcessText", app.Screens[4]);
         Assert.Equal("ID3 bang", File.ReadAllText(Path.Combine(app.Bucket, "bang.mp3")));
         string id = DateTime.Now.ToString("yyyyMMdd") + "201" + "00002";
-        Assert.Matches("\"id\": " + id + ",\\s+\"name\": \"BANG\",\\s+\"file\": \"bang.mp3\",\\s+\"category\": 1,", File.ReadAllText(Path.Combine(app.Bucket, "sfx.json")));
+        Assert.Matches("\"id\": " + id + ",\\s+\"name\": \"BÄNG\",\\s+\"file\": \"bang.mp3\",\\s+\"category\": 1,", File.ReadAllText(Path.Combine(app.Bucket, "sfx.json")));
+    }
+
+    [Fact]
+    public void AddSoundThatStorageRefusesShowsTheFailureAndLeavesTheCatalogue()
+    {
+        var app = new App(prefs: ConsentGiven);
+        File.WriteAllText(Path.Combine(app.Dir, "bang.mp3"), "ID3 bang");
+        Directory.CreateDirectory(Path.Combine(app.Bucket, "bang.mp3"));
+        string screen = app.Run("wait 0.5\nadd\nwait 0.2\npick /document/raw:" + app.Dir + "/bang.mp3\nname Bang\nupload\nwait 0.5\nshow\nwait 4").Screens[0];
+        Assert.Contains("ProcessText: \"failure!\"", screen);
+        Assert.Contains("ResultImage: <error>", screen);
+        Assert.DoesNotContain("BANG", File.ReadAllText(Path.Combine(app.Bucket, "sfx.json")));
     }
 
     [Fact]
@@ -197,7 +222,7 @@ public class JobTests
     [Fact]
     public void SettingsShowTheLegalTextsFromStorageAndClose()
     {
-        var app = new App().Run("wait 0.5\nsettings\nlegal tos\nwait 2\nshow\nlegal pplcy\nwait 2\nshow\nclose\nwait 1.5\nshow");
+        var app = new App().Run("wait 0.5\nsettings\nlegal tos\nwait 2.5\nshow\nlegal pplcy\nwait 2.5\nshow\nclose\nwait 1.5\nshow", latency: 2);
         Assert.Contains("Title: \"Terms of Service\"", app.Screens[0]);
         Assert.Contains("LegalText: \"Text of tos.txt\"", app.Screens[0]);
         Assert.Contains("Title: \"Privacy Policy\"", app.Screens[1]);
