@@ -117,9 +117,10 @@ public class GameController : MonoBehaviour
 
         // Start shows the cached copy from the last session, if there is one, before any download.
         string json = default(string);
-        if (File.Exists(System.IO.Path.Combine(System.IO.Path.Combine(Application.persistentDataPath, this.jsonfilepath), this.jsonfilename)))
+        string cachedPath = System.IO.Path.Combine(System.IO.Path.Combine(Application.persistentDataPath, this.jsonfilepath), this.jsonfilename);
+        if (File.Exists(cachedPath))
           {
-            using (StreamReader readJson = new StreamReader(System.IO.Path.Combine(System.IO.Path.Combine(Application.persistentDataPath, this.jsonfilepath), this.jsonfilename)))
+            using (StreamReader readJson = new StreamReader(cachedPath))
             {
               json = readJson.ReadToEnd();
               Debug.Log(json);
