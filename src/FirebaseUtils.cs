@@ -201,12 +201,12 @@ public class FirebaseUtils : MonoBehaviour
                 {
                   if (task.IsFaulted || task.IsCanceled)
                     {
-                      UnityEngine.Debug.Log(((object)task.Exception).ToString());
+                      UnityEngine.Debug.Log(task.Exception.ToString());
                     }
                   else
                     {
                       Firebase.Storage.StorageMetadata meta = task.Result;
-                      string download_url = ((object)meta.DownloadUrl).ToString();
+                      string download_url = meta.DownloadUrl.ToString();
                       UnityEngine.Debug.Log("Finished uploading...");
                       UnityEngine.Debug.Log("download url = " + download_url);
                     }
@@ -225,14 +225,14 @@ public class FirebaseUtils : MonoBehaviour
             {
               if (task.IsFaulted || task.IsCanceled)
                 {
-                  Debug.Log(((object)task.Exception).ToString());
+                  Debug.Log(task.Exception.ToString());
                   stream.Dispose();
                   return false;
                 }
               else
                 {
                   Firebase.Storage.StorageMetadata meta = task.Result;
-                  string download_url = ((object)meta.DownloadUrl).ToString();
+                  string download_url = meta.DownloadUrl.ToString();
                   Debug.Log("Finished uploading...");
                   Debug.Log("download url = " + download_url);
                   stream.Dispose();

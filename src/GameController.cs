@@ -96,7 +96,7 @@ public class GameController : MonoBehaviour
         GDPRPanel.SetActive(false);
 
         // LoadCount counts launches. The rate panel appears every third launch until
-        // HasClickedRateMe is set: counts 1, 2, 3 show it, then 0 is stored and the cycle
+        // HasClickedRateMe is set: the count reaching 3 shows it, then 0 is stored and the cycle
         // restarts.
         int loadCount = PlayerPrefs.GetInt("LoadCount");
         loadCount++;
@@ -116,7 +116,7 @@ public class GameController : MonoBehaviour
         jsonfilepath = "blixx/";
 
         // Start shows the cached copy from the last session, if there is one, before any download.
-        string json = default(string);
+        string json;
         string cachedPath = System.IO.Path.Combine(System.IO.Path.Combine(Application.persistentDataPath, this.jsonfilepath), this.jsonfilename);
         if (File.Exists(cachedPath))
           {
@@ -310,8 +310,7 @@ public class GameController : MonoBehaviour
                   }
               }
 
-            BlixxExport tmp = new BlixxExport(obj.Id, obj.Name, obj.file, obj.Category, obj.LikeCount, obj.dateCreated, obj.enabled);
-            bCol.sfx_items.Add(tmp);
+            bCol.sfx_items.Add(new BlixxExport(obj.Id, obj.Name, obj.file, obj.Category, obj.LikeCount, obj.dateCreated, obj.enabled));
           }
         else if (updateType == "LIKE_ADD")
           {
@@ -364,7 +363,7 @@ public class GameController : MonoBehaviour
               }
           }
 
-        string json = default(string);
+        string json;
         using (StreamReader readJson = new StreamReader(System.IO.Path.Combine(System.IO.Path.Combine(Application.persistentDataPath, this.jsonfilepath), this.jsonfilename)))
         {
           json = readJson.ReadToEnd();
