@@ -19,8 +19,8 @@ public class ButtonManager : MonoBehaviour {
     public GameObject blixxButton;
     public GameObject TxtLikeCount;
 
-    private GameObject gCtrl;
-    private GameController gCtrlObject;
+    private GameObject gameCtrlObject;
+    private GameController gameCtrl;
     
     private Text txtLikeCount;
 
@@ -65,8 +65,8 @@ public class ButtonManager : MonoBehaviour {
     }
 
     private void Start() {
-        gCtrl = GameObject.FindWithTag("GameController");
-        gCtrlObject = gCtrl.GetComponent<GameController>();
+        gameCtrlObject = GameObject.FindWithTag("GameController");
+        gameCtrl = gameCtrlObject.GetComponent<GameController>();
     }
 
     private void Update() {
@@ -119,7 +119,7 @@ public class ButtonManager : MonoBehaviour {
                 source.Play(); 
             }
 
-            if (gCtrlObject.ShouldShowInterstitial()) {
+            if (gameCtrl.ShouldShowInterstitial()) {
                 AdManager.ShowInterstitial();
             }
 
@@ -161,13 +161,13 @@ public class ButtonManager : MonoBehaviour {
 
                 Debug.Log("Liked");
 
-                StartCoroutine(gCtrlObject.UpdateFirebaseJson("LIKE_ADD", _btn));
+                StartCoroutine(gameCtrl.UpdateFirebaseJson("LIKE_ADD", _btn));
             } else {
                 PlayerPrefs.SetInt("liked_" + _btn.Id, 0);
                 _btn.userLiked = false;
                 _btn.LikeCount--;
 
-                StartCoroutine(gCtrlObject.UpdateFirebaseJson("LIKE_DOWN", _btn));
+                StartCoroutine(gameCtrl.UpdateFirebaseJson("LIKE_DOWN", _btn));
             }
 
         }
