@@ -14,40 +14,40 @@ public class OpenFileMobileNative : MonoBehaviour
     public static Uri fileUri = null;
     public static String filePath = string.Empty;
     public const int RESULT_CODE_OK = -1;
-    public static string getIntentType(OpenFileMobileNative.IntentType type)
+    public static string getIntentType(IntentType type)
     {
         switch (type)
         {
-            case OpenFileMobileNative.IntentType.IMAGE_ALL:
+            case IntentType.IMAGE_ALL:
                 return "image/*";
-            case OpenFileMobileNative.IntentType.IMAGE_JPEG:
+            case IntentType.IMAGE_JPEG:
                 return "image/jpeg";
-            case OpenFileMobileNative.IntentType.IMAGE_GIF:
+            case IntentType.IMAGE_GIF:
                 return "image/gif";
-            case OpenFileMobileNative.IntentType.AUDIO_MPEG:
+            case IntentType.AUDIO_MPEG:
                 return "audio/mpeg";
-            case OpenFileMobileNative.IntentType.AUDIO_ALL:
+            case IntentType.AUDIO_ALL:
                 return "audio/*";
             default:
                 return "*";
         }
     }
 
-    public static void StartFileManager(OpenFileMobileNative.IntentType type)
+    public static void StartFileManager(IntentType type)
     {
 
         AndroidJavaClass activityClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
         AndroidJavaObject curActivity = activityClass.GetStatic<AndroidJavaObject>("currentActivity");
         using (AndroidJavaClass androidFileManager = new AndroidJavaClass("com.cry.openfileandroid.AndroidFileManager"))
         {
-            using (AndroidJavaObject intent = new AndroidJavaObject("android.content.Intent", new object[] { curActivity, androidFileManager }))
+            using (AndroidJavaObject intent = new AndroidJavaObject("android.content.Intent", curActivity, androidFileManager))
             {
-                androidFileManager.CallStatic("setListener", new object[] { new OpenFileMobileNative.ActivityResultCallback() });
-                androidFileManager.CallStatic("setIntentType", new object[] { OpenFileMobileNative.getIntentType(type) });
-                androidFileManager.CallStatic("setReqCode", new object[] { 1 });
+                androidFileManager.CallStatic("setListener", new ActivityResultCallback());
+                androidFileManager.CallStatic("setIntentType", getIntentType(type));
+                androidFileManager.CallStatic("setReqCode", 1);
                 try
                 {
-                    curActivity.Call("startActivity", new object[] { intent });
+                    curActivity.Call("startActivity", intent);
                 }
                 catch (Exception ex)
                 {
