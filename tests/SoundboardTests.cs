@@ -5,8 +5,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-/// <summary>One test a job of PLAN.md, through the example's scenes, then the branches they rest on.</summary>
-public class JobTests
+/// <summary>One test a feature, through the example's scenes, then the branches they rest on.</summary>
+public class SoundboardTests
 {
     const string ConsentGiven = "{\"EEAConsentCollected\":1,\"EEAConsentResult\":1,\"HasClickedRateMe\":1}";
 
@@ -15,7 +15,7 @@ public class JobTests
         return Regex.Matches(screen, " " + control + ": (.*)").Select(m => m.Groups[1].Value).ToArray();
     }
 
-    // Job 1: start
+    // Start
     [Fact]
     public void StartWithoutCacheDownloadsTheCatalogueThenOpensTheMainScene()
     {
@@ -50,7 +50,7 @@ public class JobTests
         Assert.DoesNotContain("ContentView", screen);
     }
 
-    // Job 2: consent decision from the geolocation lookup
+    // Consent decision from the geolocation lookup
     [Theory]
     [InlineData("{\"status\":\"success\",\"countryCode\":\"DE\"}", 1, 1, 0)]
     [InlineData("{\"status\":\"success\",\"countryCode\":\"NO\"}", 1, 1, 0)]
@@ -68,7 +68,7 @@ public class JobTests
         Assert.Equal(collected == 1, app.Log.Contains("InterstitialAd.LoadAd npa=0") && app.Log.Contains("BannerView.LoadAd npa=0"));
     }
 
-    // Job 3: the sound list
+    // The sound list
     [Fact]
     public void SoundListShowsEnabledSoundsSortedByLikesThenTheDownloadedList()
     {
@@ -91,7 +91,7 @@ public class JobTests
         Assert.Equal(new[] { "\"BOOM\"", "\"BRUH\"", "\"DOG\"", "\"DRUMS\"", "\"SIREN\"" }, names);
     }
 
-    // Job 4: the consent dialog
+    // The consent dialog
     [Theory]
     [InlineData("ok", 1, "0")]
     [InlineData("notok", 0, "1")]
@@ -109,7 +109,7 @@ public class JobTests
         Assert.Contains("BannerView.Show", app.Log);
     }
 
-    // Job 5: the rate panel
+    // The rate panel
     [Fact]
     public void RatePanelShowsOnTheThirdLaunchAndRatingOpensTheStore()
     {
@@ -134,7 +134,7 @@ public class JobTests
         Assert.Equal(0, app.Prefs["HasClickedRateMe"]);
     }
 
-    // Job 6: play and stop
+    // Play and stop
     [Fact]
     public void PlayDownloadsAndPlaysTheSoundStopsItAndShowsInterstitials()
     {
@@ -148,7 +148,7 @@ public class JobTests
         Assert.Equal(3, Regex.Matches(app.Log, "InterstitialAd.LoadAd").Count);
     }
 
-    // Job 7: like and unlike
+    // Like and unlike
     [Fact]
     public void LikeAndUnlikeMoveTheCountAndUploadTheCatalogue()
     {
@@ -162,7 +162,7 @@ public class JobTests
         Assert.Equal(2, Regex.Matches(app.Log, "Finished uploading").Count);
     }
 
-    // Job 8: share
+    // Share
     [Fact]
     public void ShareDownloadsTheFileAndStartsTheShareIntent()
     {
@@ -174,7 +174,7 @@ public class JobTests
         Assert.True(app.Log.IndexOf("File downloaded.") < app.Log.IndexOf("[Android] new java.io.File("));
     }
 
-    // Job 9: add a sound
+    // Add a sound
     [Fact]
     public void AddSoundUploadsItWithANewIdAndShowsIt()
     {
@@ -218,7 +218,7 @@ public class JobTests
         Assert.DoesNotContain("ButtonNameField: (outline lit)", screen);
     }
 
-    // Job 10: settings and legal texts
+    // Settings and legal texts
     [Fact]
     public void SettingsShowTheLegalTextsFromStorageAndClose()
     {
@@ -230,7 +230,7 @@ public class JobTests
         Assert.DoesNotContain("LegalText", app.Screens[2]);
     }
 
-    // Job 11: ads
+    // Ads
     [Fact]
     public void AdsAreRequestedByConsentAndTheBannerShownOnceLoaded()
     {
